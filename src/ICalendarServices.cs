@@ -14,7 +14,7 @@ namespace ICalHandler.Services
             Calendar calendar;
             using (HttpClient httpClient = new HttpClient())
             {
-                HttpClient http = new HttpClient();
+                using HttpClient http = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
                 // The whole feed is read into memory and parsed in one go; a failed request throws
                 // out of this method.
@@ -68,11 +68,11 @@ namespace ICalHandler.Services
                     sb.AppendLine("UID:" + booking.Id.ToString() + (booking.Id.Contains("@airbnb.com")? "" : "@syverexrental.example"));
                     if (booking.Description != null && booking.Description != string.Empty)
                     {
-                        sb.AppendLine("DESCRIPTION:" + booking.Description);
+                        sb.AppendLine("DESCRIPTION:" + Escape(booking.Description));
                     }
                     if(booking.Summary != null && booking.Summary != string.Empty)
                     {
-                        sb.AppendLine("SUMMARY:" + booking.Summary);
+                        sb.AppendLine("SUMMARY:" + Escape(booking.Summary));
                     }
                     else { sb.AppendLine("SUMMARY:Reserved"); }
                     sb.AppendLine("END:VEVENT");
@@ -84,6 +84,11 @@ namespace ICalHandler.Services
                 // On any exception the caller gets null instead of the builder.
                 return null;
             }
+        }
+        // Escapes a TEXT value as iCalendar needs: backslash, semicolon, comma and line breaks.
+        private static string Escape(string text)
+        {
+            return text.Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n");
         }
     }
 }

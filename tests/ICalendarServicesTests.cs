@@ -13,7 +13,7 @@ namespace ICalHandler.Tests
 
         private readonly List<BookingModel> bookings = new List<BookingModel>
         {
-            new BookingModel { Id = "42", BeginDate = new DateOnly(2024, 7, 5), EndDate = new DateOnly(2024, 7, 12), Description = "Late arrival", Summary = "Family" },
+            new BookingModel { Id = "42", BeginDate = new DateOnly(2024, 7, 5), EndDate = new DateOnly(2024, 7, 12), Description = "Late arrival, gate code; 12\nKeys at desk", Summary = "Family" },
             new BookingModel { Id = "abc@airbnb.com", BeginDate = new DateOnly(2024, 8, 1), EndDate = new DateOnly(2024, 8, 3), Summary = "" }
         };
 
@@ -24,7 +24,7 @@ namespace ICalHandler.Tests
             Assert.Equal(new[]
             {
                 "BEGIN:VEVENT", "DTEND;VALUE=DATE:20240712", "DTSTART;VALUE=DATE:20240705",
-                "UID:42@syverexrental.example", "DESCRIPTION:Late arrival", "SUMMARY:Family", "END:VEVENT",
+                "UID:42@syverexrental.example", @"DESCRIPTION:Late arrival\, gate code\; 12\nKeys at desk", "SUMMARY:Family", "END:VEVENT",
                 "BEGIN:VEVENT", "DTEND;VALUE=DATE:20240803", "DTSTART;VALUE=DATE:20240801",
                 "UID:abc@airbnb.com", "SUMMARY:Reserved", "END:VEVENT", "END:VCALENDAR", ""
             }, lines.Skip(4));
@@ -41,7 +41,7 @@ namespace ICalHandler.Tests
         {
             var url = Serve(services.GenerateICalFile(bookings));
             var imported = await services.GetBookingsFromUrl(url + "feed.ics");
-            Assert.Equal(new[] { "42@syverexrental.example 2024-07-05 2024-07-12 Late arrival Family", "abc@airbnb.com 2024-08-01 2024-08-03  Reserved" },
+            Assert.Equal(new[] { "42@syverexrental.example 2024-07-05 2024-07-12 Late arrival, gate code; 12\nKeys at desk Family", "abc@airbnb.com 2024-08-01 2024-08-03  Reserved" },
                 imported.Select(b => $"{b.Id} {b.BeginDate:yyyy-MM-dd} {b.EndDate:yyyy-MM-dd} {b.Description} {b.Summary}"));
             await Assert.ThrowsAsync<HttpRequestException>(() => services.GetBookingsFromUrl(url + "missing.ics"));
         }
