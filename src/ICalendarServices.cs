@@ -14,7 +14,6 @@ namespace ICalHandler.Services
             Calendar calendar;
             using (HttpClient httpClient = new HttpClient())
             {
-                using HttpClient http = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
                 // The whole feed is read into memory and parsed in one go; a failed request throws
                 // out of this method.
