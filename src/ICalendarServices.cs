@@ -64,7 +64,7 @@ namespace ICalHandler.Services
                     // The suffix is appended only when the id lacks "@airbnb.com", so ids imported
                     // from that feed keep their own UID and are not suffixed again on the next
                     // export.
-                    sb.AppendLine("UID:" + booking.Id.ToString() + (booking.Id.Contains("@airbnb.com")? "" : "@syverexrental.example"));
+                    sb.AppendLine("UID:" + booking.Id + (booking.Id.Contains("@airbnb.com")? "" : "@syverexrental.example"));
                     if (booking.Description != null && booking.Description != string.Empty)
                     {
                         sb.AppendLine("DESCRIPTION:" + Escape(booking.Description));
